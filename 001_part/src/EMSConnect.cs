@@ -112,7 +112,7 @@ namespace Dalmevik.VALRIVIA.Utils
               
                 if (method == HttpMethod.Post)
                 {
-                    using (HttpResponseMessage response = httpClient.PostAsync(emsURL, encodedContent).Result)
+                    using (HttpResponseMessage response = httpClient.PostAsync(emsURL, (HttpContent)encodedContent ?? stringContent).Result)
                         updateResponse(response);
                 }
                 if (method == HttpMethod.Get)
@@ -144,7 +144,7 @@ namespace Dalmevik.VALRIVIA.Utils
            
                 httpClient.Dispose();
             }
-            catch (HttpRequestException ex)
+            catch (AggregateException aggregate) when (aggregate.InnerException is HttpRequestException ex)
             {
                 emsResponse.serverMessage = ex.InnerException.Message.ToString();
                 emsResponse.serverCode = ex.Message.ToString();
