@@ -25,9 +25,8 @@ namespace Dalmevik.VALRIVIA.Utils
           string webservice,
           Dictionary<string, string> parameters)
         {
-            string emsURL = string.Empty;
             string url = config.emsURL.Replace("/ems", "");
-            emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
+            string emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
             httpConnect(emsURL, message, HttpMethod.Put, parameters);
         }
 
@@ -37,9 +36,8 @@ namespace Dalmevik.VALRIVIA.Utils
           string webservice,
           Dictionary<string, string> parameters)
         {
-            string emsURL = string.Empty;
             string url = config.emsURL.Replace("/ems", "");
-            emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
+            string emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
             httpConnect(emsURL, message, HttpMethod.Delete, parameters);
         }
 
@@ -49,9 +47,8 @@ namespace Dalmevik.VALRIVIA.Utils
           string webservice,
           Dictionary<string, string> parameters)
         {
-            string emsURL = string.Empty;
             string url = config.emsURL.Replace("/ems", "");
-            emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
+            string emsURL = url + ":" + config.emsPort + "/ems/" + config.emsWSVersion + webservice;
             httpConnect(emsURL, message, HttpMethod.Get, parameters);
         }
 
@@ -61,7 +58,7 @@ namespace Dalmevik.VALRIVIA.Utils
           string webservice,
           Dictionary<string, string> parameters)
         {
-            string emsURL = string.Empty;
+            string emsURL;
             string url = config.emsURL.Replace("/ems", "");
 
             if (webservice.Contains("/verifyLogin.xml"))
@@ -146,8 +143,8 @@ namespace Dalmevik.VALRIVIA.Utils
             }
             catch (AggregateException aggregate) when (aggregate.InnerException is HttpRequestException ex)
             {
-                emsResponse.serverMessage = ex.InnerException.Message.ToString();
-                emsResponse.serverCode = ex.Message.ToString();
+                emsResponse.serverMessage = ex.InnerException.Message;
+                emsResponse.serverCode = ex.Message;
             }
         }
 
